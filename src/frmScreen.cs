@@ -192,7 +192,7 @@ namespace Yahhoo_EasyTool
 			this.ClientSize = new Size( this.picScreen.Image.Size.Width, this.picScreen.Image.Size.Height );
 
 			//設定ファイルの名前をフルパスにします。
-			SettingFileName = Application.StartupPath + "\\" + SettingFileName;
+			SettingFileName = Application.StartupPath + Path.DirectorySeparatorChar + SettingFileName;
 
 			//設定ファイルは、すでに存在しているか
 			IsSettingExist=File.Exists( SettingFileName );
@@ -281,17 +281,17 @@ namespace Yahhoo_EasyTool
 		private string GetFileFullPathToPath( string FileFullPath ){
 
 			int i=0;
-			i = FileFullPath.LastIndexOf( "\\", FileFullPath.Length ) + 1;
+			i = FileFullPath.LastIndexOf( Path.DirectorySeparatorChar.ToString(), FileFullPath.Length ) + 1;
 			if( i == FileFullPath.Length ){
 				return FileFullPath;
 			}
 			string str1 = FileFullPath.Substring( i, FileFullPath.Length - i);
 			if(str1.IndexOf(".",0)==-1){
 				//パスであるケース。
-				return FileFullPath + "\\";
+				return FileFullPath + Path.DirectorySeparatorChar;
 			}else{
 				//ファイルパスで入力されているケース。
-				string str = FileFullPath.Substring( 0, FileFullPath.LastIndexOf( "\\", FileFullPath.Length)+1);
+				string str = FileFullPath.Substring( 0, FileFullPath.LastIndexOf( Path.DirectorySeparatorChar.ToString(), FileFullPath.Length)+1);
 				return str;
 			}
 		}
@@ -301,7 +301,7 @@ namespace Yahhoo_EasyTool
 			//YahooWidgetEngine.exeの存在を調べる。
 			bool y1 = ( ( FilePath.IndexOf("YahooWidgetEngine.exe", 0) ) != -1);
 			int i=0;
-			i = FilePath.LastIndexOf("\\",FilePath.Length) + 1;
+			i = FilePath.LastIndexOf(Path.DirectorySeparatorChar.ToString(),FilePath.Length) + 1;
 			string strFile = FilePath.Substring( i, FilePath.Length - i );
 			bool y2 = ( strFile == "YahooWidgetEngine.exe" );
 			bool y3 = File.Exists( FilePath );
@@ -527,7 +527,7 @@ namespace Yahhoo_EasyTool
 		}
 
 		private string GetPathToFileName( string FilePath ){
-			int i = FilePath.LastIndexOf("\\",FilePath.Length) + 1;
+			int i = FilePath.LastIndexOf(Path.DirectorySeparatorChar.ToString(),FilePath.Length) + 1;
 			string str = FilePath.Substring( i, FilePath.Length - i );
 			return str;
 		}

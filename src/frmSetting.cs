@@ -202,9 +202,9 @@ namespace Yahhoo_EasyTool
 			int FileNamePosStart = 0;
 
 			// The engine must match by name anywhere in the path, as the exact file name after the
-			// last backslash, and exist on disk; all three must hold.
+			// last directory separator, and exist on disk; all three must hold.
 			ret1 = FilePath.IndexOf("YahooWidgetEngine.exe",0) != -1;
-			FileNamePosStart = FilePath.LastIndexOf(@"\",FilePath.Length) + 1;
+			FileNamePosStart = FilePath.LastIndexOf(Path.DirectorySeparatorChar.ToString(),FilePath.Length) + 1;
 			string FileName = FilePath.Substring(FileNamePosStart,FilePath.Length - FileNamePosStart);
 			ret2 = (FileName == "YahooWidgetEngine.exe");
 			ret3 = System.IO.File.Exists(FilePath);
@@ -218,26 +218,26 @@ namespace Yahhoo_EasyTool
 		/// </summary>
 		private string GetFileFullPathToPath(string FileFullPath)
 		{
-			// LastIndexOf returns -1 when there is no backslash, so PosStart becomes 0 and the
-			// whole string is taken as the last part.
-			int PosStart = FileFullPath.LastIndexOf(@"\",FileFullPath.Length) + 1;
+			// LastIndexOf returns -1 when there is no directory separator, so PosStart becomes 0 and
+			// the whole string is taken as the last part.
+			int PosStart = FileFullPath.LastIndexOf(Path.DirectorySeparatorChar.ToString(),FileFullPath.Length) + 1;
 			if(PosStart == FileFullPath.Length)
 			{
 				//最後が\で終わっていたのでそれを返す
 				return FileFullPath;
 			}
 			string LastPathPart = FileFullPath.Substring(PosStart,FileFullPath.Length - PosStart);
-			// A last part without a dot is taken as a folder and gets a trailing backslash; with a
+			// A last part without a dot is taken as a folder and gets a trailing separator; with a
 			// dot it is taken as a file and cut back to its folder, e.g. "C:\E\a.exe" gives
 			// "C:\E\".
 			if(LastPathPart.IndexOf(".",0) == -1)
 			{
 				MessageBox.Show("含まない");
-				return FileFullPath + @"\";
+				return FileFullPath + Path.DirectorySeparatorChar;
 			}
 			else
 			{
-				string RetPath = FileFullPath.Substring(0,FileFullPath.LastIndexOf(@"\",FileFullPath.Length) + 1);
+				string RetPath = FileFullPath.Substring(0,FileFullPath.LastIndexOf(Path.DirectorySeparatorChar.ToString(),FileFullPath.Length) + 1);
 				return RetPath;
 			}
 		}
