@@ -326,9 +326,10 @@ namespace Yahhoo_EasyTool
 			string s1="";
 			try{
 				p.Start();
-				p.WaitForExit();
+				System.Threading.Tasks.Task<string> err = p.StandardError.ReadToEndAsync();
 				s1 = p.StandardOutput.ReadToEnd();
-				string s2 = p.StandardError.ReadToEnd();
+				string s2 = err.Result;
+				p.WaitForExit();
 
 				if( ( s2.IndexOf("Usage",0) ) == 0 ){
 					b=true;
@@ -369,12 +370,14 @@ namespace Yahhoo_EasyTool
 			formsetting.AppSet.WidgetEnginePath = this.AppSetting.WidgetEnginePath;
 			formsetting.AppSet.IsSettingEnded = this.AppSetting.IsSettingEnded;
 			formsetting.ShowDialog();
+			formsetting.Dispose();
 			//保存するかプロパティを調べる。
 			if( formsetting.IsSettingFileChange==true){
 				try{
 					File.Delete( this.SettingFileName );
 				}catch{
 					System.Windows.Forms.MessageBox.Show( "設定ファイルの削除でエラーが発生しました。\n設定は保存されません。", "Yahhoo!Widget楽々ツール" );
+					this.TopMost = b;
 					return;
 				}
 				FileStream fstream = new FileStream( this.SettingFileName, FileMode.Create );
@@ -476,9 +479,10 @@ namespace Yahhoo_EasyTool
 					string s1="";
 					try{
 						p.Start();
-						p.WaitForExit();
+						System.Threading.Tasks.Task<string> err = p.StandardError.ReadToEndAsync();
 						string s2 = p.StandardOutput.ReadToEnd();
-						s1 = p.StandardError.ReadToEnd() ;
+						s1 = err.Result;
+						p.WaitForExit();
 						if( s1 != "" ){
 							this.ErrorString("Widgetファイルの展開に失敗しました。\nコマンドライン出力 : " + s1);
 						}else{
@@ -509,9 +513,10 @@ namespace Yahhoo_EasyTool
 					string s1="";
 					try{
 						p.Start();
-						p.WaitForExit();
+						System.Threading.Tasks.Task<string> err = p.StandardError.ReadToEndAsync();
 						string s2 = p.StandardOutput.ReadToEnd();
-						s1 = p.StandardError.ReadToEnd() ;
+						s1 = err.Result;
+						p.WaitForExit();
 						if( s1 != "" ){
 							this.ErrorString("Widgetファイルの作成に失敗しました。\nコマンドライン出力 : " + s1);
 						}else{

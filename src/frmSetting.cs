@@ -256,11 +256,12 @@ namespace Yahhoo_EasyTool
 			try
 			{
 				proc.Start();
-				// The process is waited on before either stream is read, so a tool that fills a
-				// redirected pipe can stall here before exiting.
-				proc.WaitForExit();
+				// Both streams are read before the process is waited on, standard error in the
+				// background, so a tool that fills a redirected pipe does not stall.
+				System.Threading.Tasks.Task<string> Output2Read = proc.StandardError.ReadToEndAsync();
 				string Output1 = proc.StandardOutput.ReadToEnd();
-				string Output2 = proc.StandardError.ReadToEnd();
+				string Output2 = Output2Read.Result;
+				proc.WaitForExit();
 				processOut = Output2;
 				// The tool counts as installed only when its standard error begins with "Usage" at
 				// position 0; output on standard output alone, or leading text before "Usage",

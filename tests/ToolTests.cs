@@ -1,6 +1,7 @@
 // The tool's jobs, run through frmScreen and frmSetting as the program wires them, with the
 // stand-ins of stubs/: a YahooWidgetEngine.exe and the built Converter.exe in a temporary folder.
 using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -8,6 +9,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Serialization;
+using Microsoft.CSharp;
 using NUnit.Framework;
 
 namespace Yahhoo_EasyTool.Tests
@@ -158,6 +160,19 @@ namespace Yahhoo_EasyTool.Tests
 			File.WriteAllText( Path.Combine( folder, "main.js" ), "print('hi');" );
 			File.WriteAllText( Path.Combine( folder, "widget.xml" ), "<widget/>" );
 			return folder;
+		}
+
+		// Drops path with a Converter.exe that writes more to standard output than a pipe holds.
+		// A tool that waits for it without reading makes it say "blocked" on standard error after
+		// ten seconds and quit.
+		List<string> DropWithAChattyConverter( frmScreen f, string path )
+		{
+			CompilerParameters cp = new CompilerParameters();
+			cp.GenerateExecutable = true;
+			cp.OutputAssembly = engineFolder + "Converter.exe";
+			File.Delete( cp.OutputAssembly );
+			Assert.IsEmpty( new CSharpCodeProvider().CompileAssemblyFromSource( cp, "class C { static void Main() { var t = new System.Threading.Timer( o => { System.Console.Error.Write( \"blocked\" ); System.Environment.Exit( 1 ); }, null, 10000, -1 ); System.Console.Write( new string( 'x', 1 << 20 ) ); System.GC.KeepAlive( t ); } }" ).Errors );
+			return Drop( f, path );
 		}
 
 		[Test]
@@ -384,6 +399,8 @@ namespace Yahhoo_EasyTool.Tests
 				Assert.AreEqual( 2, zip.Entries.Count );
 				Assert.IsNotNull( zip.GetEntry( "main.js" ) );
 			}
+			seen = DropWithAChattyConverter( f, MakeWidgetFolder( "Chatty.widget" ) );
+			Assert.IsFalse( seen.Exists( x => x.Contains( "失敗" ) ), string.Join( "\n", seen ) );
 		}
 
 		[Test]
@@ -396,6 +413,9 @@ namespace Yahhoo_EasyTool.Tests
 			Assert.IsFalse( seen.Exists( x => x.Contains( "失敗" ) ), string.Join( "\n", seen ) );
 			Assert.AreEqual( "<widget/>", File.ReadAllText( Path.Combine( work, "Sample" + Sep + "Sample.widget" + Sep + "widget.xml" ) ) );
 			Assert.IsTrue( File.Exists( Path.Combine( work, "Sample" + Sep + "Sample.widget" + Sep + "main.js" ) ) );
+			File.WriteAllText( Path.Combine( work, "Chatty.widget" ), "" );
+			seen = DropWithAChattyConverter( f, Path.Combine( work, "Chatty.widget" ) );
+			Assert.IsFalse( seen.Exists( x => x.Contains( "失敗" ) ), string.Join( "\n", seen ) );
 		}
 
 		[Test]
