@@ -422,9 +422,9 @@ namespace Yahhoo_EasyTool
 		private void frmScreen_DragDrop(object sender, System.Windows.Forms.DragEventArgs e)
 		{
 			//ドラッグされたファイルが1つの場合はパスを取得
-			string str = "";
-			string str2 = "";
-			System.Text.ASCIIEncoding asen = new System.Text.ASCIIEncoding();
+			string strDropPath = "";
+			string strWorkDir = "";
+			System.Text.ASCIIEncoding ascii = new System.Text.ASCIIEncoding();
 
 			//設定が終わっていない場合は戻ってしまう。
 			if( !this.AppSetting.IsSettingEnded ){
@@ -438,28 +438,28 @@ namespace Yahhoo_EasyTool
 
 				//複数ドロップされたファイルについては処理しない。
 				if( files.Length == 1 ){
-					str = files[0];
-					str2 = GetFileFullPathToPath( str );
+					strDropPath = files[0];
+					strWorkDir = GetFileFullPathToPath( strDropPath );
 				}else{
 					return;;
 				}
 
 			//Widgetファイル、もしくは、フォルダ以外の場合は処理しない。
-			if( str.IndexOf( ".widget", 0 ) == -1 || str.LastIndexOf( ".widget" , str.Length ) != (str.Length - 7 ) ){
+			if( strDropPath.IndexOf( ".widget", 0 ) == -1 || strDropPath.LastIndexOf( ".widget" , strDropPath.Length ) != (strDropPath.Length - 7 ) ){
 				return;;
 			}
-			string fname = this.GetPathToFileName( str );
-			byte[] SJIS = asen.GetBytes( fname );
-			string str3 = asen.GetString( SJIS );
+			string fname = this.GetPathToFileName( strDropPath );
+			byte[] asciiBytes = ascii.GetBytes( fname );
+			string strAsciiName = ascii.GetString( asciiBytes );
 			//ファイル名に「？」が入っている場合は、正しくファイルが作成できない恐れがあるのための拒否させてもらう。
-			if( str3.IndexOf("?",0) != -1 ){
+			if( strAsciiName.IndexOf("?",0) != -1 ){
 				this.ErrorString( "エラー : 現在ツールが日本語を含むファイル名、フォルダ名には対応しておりません。" );
 					return;;
 			}
-			string strDir = str.Substring( 0 , str.LastIndexOf(".widget") );
+			string strDir = strDropPath.Substring( 0 , strDropPath.LastIndexOf(".widget") );
 
 				//Widgetファイルは、まだファイルの存在チェックしかしてない。
-				if( System.IO.File.Exists( str ) ){
+				if( System.IO.File.Exists( strDropPath ) ){
 				//unflatのみ対応
 					if( System.IO.Directory.Exists( strDir ) && MessageBox.Show("すでに" + strDir + "が存在しますが、\nこのフォルダ内にWidgetファイルを展開してもよろしいですか？", "Yahhoo!Widget楽々ツール" , MessageBoxButtons.YesNo ) == DialogResult.No ){
 						this.ErrorString( "Widgetファイルの展開は中止しました。" );
@@ -472,19 +472,19 @@ namespace Yahhoo_EasyTool
 					p.StartInfo.CreateNoWindow = true;
 					p.StartInfo.RedirectStandardOutput=true;
 					p.StartInfo.RedirectStandardError=true;
-					p.StartInfo.WorkingDirectory = str2;
-					p.StartInfo.Arguments = "-unflat \"" + this.GetPathToFileName(str) + "\" -o \"" + this.GetPathToFileName(strDir) + "\"";
+					p.StartInfo.WorkingDirectory = strWorkDir;
+					p.StartInfo.Arguments = "-unflat \"" + this.GetPathToFileName(strDropPath) + "\" -o \"" + this.GetPathToFileName(strDir) + "\"";
 					Process p2 = new Process();
 					p2.StartInfo.FileName = strDir;
-					string s1="";
+					string strError="";
 					try{
 						p.Start();
 						System.Threading.Tasks.Task<string> err = p.StandardError.ReadToEndAsync();
-						string s2 = p.StandardOutput.ReadToEnd();
-						s1 = err.Result;
+						p.StandardOutput.ReadToEnd();
+						strError = err.Result;
 						p.WaitForExit();
-						if( s1 != "" ){
-							this.ErrorString("Widgetファイルの展開に失敗しました。\nコマンドライン出力 : " + s1);
+						if( strError != "" ){
+							this.ErrorString("Widgetファイルの展開に失敗しました。\nコマンドライン出力 : " + strError);
 						}else{
 							p2.Start();
 						}
@@ -494,7 +494,7 @@ namespace Yahhoo_EasyTool
 					}finally{
 						p.Close();
 					}
-				}else if( System.IO.Directory.Exists(str) ){
+				}else if( System.IO.Directory.Exists(strDropPath) ){
 					if( System.IO.Directory.Exists( strDir ) && MessageBox.Show("すでに" + strDir + "が存在しますが、\nこのフォルダ内にWidgetファイルを作成してもよろしいですか？", "Yahhoo!Widget楽々ツール" , MessageBoxButtons.YesNo ) == DialogResult.No ){
 						this.ErrorString( "Widgetファイルの作成は中止しました。" );
 						return;;
@@ -506,19 +506,19 @@ namespace Yahhoo_EasyTool
 					p.StartInfo.CreateNoWindow = true;
 					p.StartInfo.RedirectStandardOutput=true;
 					p.StartInfo.RedirectStandardError=true;
-					p.StartInfo.WorkingDirectory = str2;
-					p.StartInfo.Arguments = "-flat \"" + this.GetPathToFileName(str) + "\" -o \"" + this.GetPathToFileName(strDir) + "\"";
+					p.StartInfo.WorkingDirectory = strWorkDir;
+					p.StartInfo.Arguments = "-flat \"" + this.GetPathToFileName(strDropPath) + "\" -o \"" + this.GetPathToFileName(strDir) + "\"";
 					Process p2 = new Process();
 					p2.StartInfo.FileName = strDir;
-					string s1="";
+					string strError="";
 					try{
 						p.Start();
 						System.Threading.Tasks.Task<string> err = p.StandardError.ReadToEndAsync();
-						string s2 = p.StandardOutput.ReadToEnd();
-						s1 = err.Result;
+						p.StandardOutput.ReadToEnd();
+						strError = err.Result;
 						p.WaitForExit();
-						if( s1 != "" ){
-							this.ErrorString("Widgetファイルの作成に失敗しました。\nコマンドライン出力 : " + s1);
+						if( strError != "" ){
+							this.ErrorString("Widgetファイルの作成に失敗しました。\nコマンドライン出力 : " + strError);
 						}else{
 							p2.Start();
 						}
