@@ -323,15 +323,14 @@ namespace Yahhoo_EasyTool
 			p.StartInfo.CreateNoWindow = true;
 			p.StartInfo.RedirectStandardOutput=true;
 			p.StartInfo.RedirectStandardError=true;
-			string s1="";
 			try{
 				p.Start();
 				System.Threading.Tasks.Task<string> err = p.StandardError.ReadToEndAsync();
-				s1 = p.StandardOutput.ReadToEnd();
-				string s2 = err.Result;
+				p.StandardOutput.ReadToEnd();
+				string strError = err.Result;
 				p.WaitForExit();
 
-				if( ( s2.IndexOf("Usage",0) ) == 0 ){
+				if( ( strError.IndexOf("Usage",0) ) == 0 ){
 					b=true;
 				}else{
 					b=false;

@@ -252,21 +252,20 @@ namespace Yahhoo_EasyTool
 			proc.StartInfo.CreateNoWindow = true;
 			proc.StartInfo.RedirectStandardOutput = true;
 			proc.StartInfo.RedirectStandardError = true;//エラー出力
-			string processOut = "";
+			string processError = "";
 			try
 			{
 				proc.Start();
 				// Both streams are read before the process is waited on, standard error in the
 				// background, so a tool that fills a redirected pipe does not stall.
-				System.Threading.Tasks.Task<string> Output2Read = proc.StandardError.ReadToEndAsync();
-				string Output1 = proc.StandardOutput.ReadToEnd();
-				string Output2 = Output2Read.Result;
+				System.Threading.Tasks.Task<string> ErrorRead = proc.StandardError.ReadToEndAsync();
+				proc.StandardOutput.ReadToEnd();
+				processError = ErrorRead.Result;
 				proc.WaitForExit();
-				processOut = Output2;
 				// The tool counts as installed only when its standard error begins with "Usage" at
 				// position 0; output on standard output alone, or leading text before "Usage",
 				// reads as failure.
-				if(processOut.IndexOf("Usage",0) == 0)
+				if(processError.IndexOf("Usage",0) == 0)
 				{
 					ret = true;
 				}
