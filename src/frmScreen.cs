@@ -299,14 +299,13 @@ namespace Yahhoo_EasyTool
 		private bool IsYahooWidgetEngineFileExist( string FilePath ){
 
 			//YahooWidgetEngine.exeの存在を調べる。
-			bool y1 = ( ( FilePath.IndexOf("YahooWidgetEngine.exe", 0) ) != -1);
+			bool blnNameInPath = ( ( FilePath.IndexOf("YahooWidgetEngine.exe", 0) ) != -1);
 			int i=0;
 			i = FilePath.LastIndexOf(Path.DirectorySeparatorChar.ToString(),FilePath.Length) + 1;
 			string strFile = FilePath.Substring( i, FilePath.Length - i );
-			bool y2 = ( strFile == "YahooWidgetEngine.exe" );
-			bool y3 = File.Exists( FilePath );
-			bool y4 = y1 & y2 & y3;
-			return y4;
+			bool blnIsEngineName = ( strFile == "YahooWidgetEngine.exe" );
+			bool blnFileExist = File.Exists( FilePath );
+			return blnNameInPath & blnIsEngineName & blnFileExist;
 		}
 
 		private bool IsYahooWidgetEngineExist( string EngineFolderPath, bool EngineExistTest ){

@@ -198,18 +198,17 @@ namespace Yahhoo_EasyTool
 		/// </summary>	
 		private bool IsYahooWidgetEngineFileExist(string FilePath)
 		{
-			bool ret1,ret2,ret3,ret4;
+			bool blnNameInPath,blnIsEngineName,blnFileExist;
 			int FileNamePosStart = 0;
 
 			// The engine must match by name anywhere in the path, as the exact file name after the
 			// last directory separator, and exist on disk; all three must hold.
-			ret1 = FilePath.IndexOf("YahooWidgetEngine.exe",0) != -1;
+			blnNameInPath = FilePath.IndexOf("YahooWidgetEngine.exe",0) != -1;
 			FileNamePosStart = FilePath.LastIndexOf(Path.DirectorySeparatorChar.ToString(),FilePath.Length) + 1;
 			string FileName = FilePath.Substring(FileNamePosStart,FilePath.Length - FileNamePosStart);
-			ret2 = (FileName == "YahooWidgetEngine.exe");
-			ret3 = System.IO.File.Exists(FilePath);
-			ret4 = ret1 & ret2 & ret3;
-			return ret4;
+			blnIsEngineName = (FileName == "YahooWidgetEngine.exe");
+			blnFileExist = System.IO.File.Exists(FilePath);
+			return blnNameInPath & blnIsEngineName & blnFileExist;
 		}
 
 
