@@ -285,14 +285,13 @@ namespace Yahhoo_EasyTool
 			if( i == FileFullPath.Length ){
 				return FileFullPath;
 			}
-			string str1 = FileFullPath.Substring( i, FileFullPath.Length - i);
-			if(str1.IndexOf(".",0)==-1){
+			string strLastPart = FileFullPath.Substring( i, FileFullPath.Length - i);
+			if(strLastPart.IndexOf(".",0)==-1){
 				//パスであるケース。
 				return FileFullPath + Path.DirectorySeparatorChar;
 			}else{
 				//ファイルパスで入力されているケース。
-				string str = FileFullPath.Substring( 0, FileFullPath.LastIndexOf( Path.DirectorySeparatorChar.ToString(), FileFullPath.Length)+1);
-				return str;
+				return FileFullPath.Substring( 0, FileFullPath.LastIndexOf( Path.DirectorySeparatorChar.ToString(), FileFullPath.Length)+1);
 			}
 		}
 
@@ -531,8 +530,7 @@ namespace Yahhoo_EasyTool
 
 		private string GetPathToFileName( string FilePath ){
 			int i = FilePath.LastIndexOf(Path.DirectorySeparatorChar.ToString(),FilePath.Length) + 1;
-			string str = FilePath.Substring( i, FilePath.Length - i );
-			return str;
+			return FilePath.Substring( i, FilePath.Length - i );
 		}
 
 		private void mnuiAbout_Click(object sender, System.EventArgs e)

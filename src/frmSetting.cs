@@ -236,8 +236,7 @@ namespace Yahhoo_EasyTool
 			}
 			else
 			{
-				string RetPath = FileFullPath.Substring(0,FileFullPath.LastIndexOf(Path.DirectorySeparatorChar.ToString(),FileFullPath.Length) + 1);
-				return RetPath;
+				return FileFullPath.Substring(0,FileFullPath.LastIndexOf(Path.DirectorySeparatorChar.ToString(),FileFullPath.Length) + 1);
 			}
 		}
 		private bool IsYahooWidgetToolExist(string EngineFolderPath)
